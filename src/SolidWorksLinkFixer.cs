@@ -37,11 +37,15 @@ namespace Renlezo.TemplateCopier
             }
             catch (COMException comex)
             {
-                // Only this HRESULT is reported, as a missing SolidWorks install; any other COM
-                // error is caught and dropped silently.
+                // This HRESULT is reported as a missing SolidWorks install; any other COM error is
+                // passed on to the caller, which reports it.
                 if (comex.HResult == -2147221164)
                 {
                     MsgLine(string.Format("Could not fix links for ${0}. SolidWorks isn't installed", destinationFile));
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
@@ -61,55 +65,61 @@ namespace Renlezo.TemplateCopier
             // need.
             SwDMDocument8 swdoc = (SwDMDocument8)swdocMgr.GetDocument(filenameOfDocumentToFix, docType, false, out error);
 
-            MsgLine(string.Format("Fixing links for {0}", Path.GetFileName(filenameOfDocumentToFix)));
-
-            // The destination folder is added as a search path so references can resolve against
-            // the copied tree.
-            SwDMSearchOption swSearchOpt = (SwDMSearchOption)swdocMgr.GetSearchOptionObject();
-            swSearchOpt.AddSearchPath(inputs.DestinationFolder.ToString());
-
-            // A null result from the Document Manager becomes an empty array, so documents with no
-            // references are simply saved and closed.
-            string[] extReferences = (string[])swdoc.GetAllExternalReferences2(swSearchOpt, out dependents) ?? new string[0];
-            foreach (var extReference in extReferences)
-            {
-                string newReference = inputs.GetNewFilenameForFile(extReference);
-                if (newReference != null)
-                {
-                    // Each resolved new file is also added as a search path before its reference
-                    // is replaced.
-                    swSearchOpt.AddSearchPath(newReference);
-
-                    try
-                    {
-                        // The old reference is passed upper-cased to match the form the Document
-                        // Manager stores.
-                        swdoc.ReplaceReference(extReference.ToUpper(), newReference);
-                    }
-                    catch (Exception ex)
-                    {
-                        MsgLine(string.Format("Replace Reference Error : {0} {1}", extReference, ex));
-                    }
-                }
-                else 
-                {
-                    MsgLine(string.Format("{0} wasn't updated in {1}, we couldn't find the file in our template file list.", extReference, filenameOfDocumentToFix));
-                }
-            }
-
-            // Save
+            // Once opened, the document is closed however the fix ends.
             try
             {
-                // A failed save is only reported, and the document is still closed afterwards.
-                swdoc.Save();
-            }
-            catch (Exception ex)
-            {
-                MsgLine(string.Format("Saving Error: {0} {1}", filenameOfDocumentToFix, ex));
-            }
+                MsgLine(string.Format("Fixing links for {0}", Path.GetFileName(filenameOfDocumentToFix)));
 
-            // Close.
-            swdoc.CloseDoc();
+                // The destination folder is added as a search path so references can resolve against
+                // the copied tree.
+                SwDMSearchOption swSearchOpt = (SwDMSearchOption)swdocMgr.GetSearchOptionObject();
+                swSearchOpt.AddSearchPath(inputs.DestinationFolder.ToString());
+
+                // A null result from the Document Manager becomes an empty array, so documents with no
+                // references are simply saved and closed.
+                string[] extReferences = (string[])swdoc.GetAllExternalReferences2(swSearchOpt, out dependents) ?? new string[0];
+                foreach (var extReference in extReferences)
+                {
+                    string newReference = inputs.GetNewFilenameForFile(extReference);
+                    if (newReference != null)
+                    {
+                        // Each resolved new file is also added as a search path before its reference
+                        // is replaced.
+                        swSearchOpt.AddSearchPath(newReference);
+
+                        try
+                        {
+                            // The old reference is passed upper-cased to match the form the Document
+                            // Manager stores.
+                            swdoc.ReplaceReference(extReference.ToUpper(), newReference);
+                        }
+                        catch (Exception ex)
+                        {
+                            MsgLine(string.Format("Replace Reference Error : {0} {1}", extReference, ex));
+                        }
+                    }
+                    else 
+                    {
+                        MsgLine(string.Format("{0} wasn't updated in {1}, we couldn't find the file in our template file list.", extReference, filenameOfDocumentToFix));
+                    }
+                }
+
+                // Save
+                try
+                {
+                    // A failed save is only reported, and the document is still closed afterwards.
+                    swdoc.Save();
+                }
+                catch (Exception ex)
+                {
+                    MsgLine(string.Format("Saving Error: {0} {1}", filenameOfDocumentToFix, ex));
+                }
+            }
+            finally
+            {
+                // Close.
+                swdoc.CloseDoc();
+            }
         }
         
         private void MsgLine(string v)
