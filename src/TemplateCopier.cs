@@ -82,13 +82,12 @@ namespace Renlezo.TemplateCopier
         {
             // The search text is escaped and each $ in the replacement is doubled, so both are
             // taken literally; "a$1" replaces as "a$1", not as a group reference.
-            string result = Regex.Replace(
+            return Regex.Replace(
                 input,
                 Regex.Escape(search),
                 replacement.Replace("$", "$$"),
                 RegexOptions.IgnoreCase
             );
-            return result;
         }
 
         private string ReplaceAllStrings(string str1)
