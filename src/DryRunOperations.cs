@@ -5,17 +5,17 @@ namespace Renlezo.TemplateCopier
 {
     public class DryRunOperation
     {
-        public DryRunOperation(string absSrcFile, string absDestFile)
+        public DryRunOperation(string relSrcFile, string relDestFile)
         {
             // Relative paths for root-level items come back with a leading ".\", which is stripped
             // for display.
-            if (absSrcFile.StartsWith(".\\"))
-                absSrcFile = absSrcFile.Substring(2);
-            if (absDestFile.StartsWith(".\\"))
-                absDestFile = absDestFile.Substring(2);
+            if (relSrcFile.StartsWith(".\\"))
+                relSrcFile = relSrcFile.Substring(2);
+            if (relDestFile.StartsWith(".\\"))
+                relDestFile = relDestFile.Substring(2);
 
-            SourceFilename = absSrcFile;
-            DestFilename = absDestFile;
+            SourceFilename = relSrcFile;
+            DestFilename = relDestFile;
         }
 
         public string SourceFilename { get; set; }
